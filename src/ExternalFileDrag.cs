@@ -162,8 +162,7 @@ internal static class ExternalFileDrag
         }
 
         var file = new System.Windows.Forms.DataObject();
-        var files = new StringCollection { path };
-        file.SetFileDropList(files);
+        file.SetData(DataFormats.FileDrop, new[] { path });
         // The caller passes client coordinates, but the target expects screen ones as OLE delivers
         // them and converts them back.
         var screen = new POINT { X = clientX, Y = clientY };
@@ -360,7 +359,7 @@ internal static class ExternalFileDrag
         {
             try
             {
-                var dataObject = new System.Windows.Forms.DataObject(data);
+                var dataObject = data as System.Windows.Forms.IDataObject ?? new System.Windows.Forms.DataObject(data);
                 if (dataObject.GetDataPresent(DataFormats.FileDrop) && dataObject.GetData(DataFormats.FileDrop) is string[] files)
                 {
                     return files;
@@ -379,7 +378,7 @@ internal static class ExternalFileDrag
         {
             try
             {
-                var dataObject = new System.Windows.Forms.DataObject(data);
+                var dataObject = data as System.Windows.Forms.IDataObject ?? new System.Windows.Forms.DataObject(data);
                 foreach (string format in new[] { DataFormats.UnicodeText, DataFormats.Text, DataFormats.StringFormat })
                 {
                     if (dataObject.GetDataPresent(format))
@@ -408,7 +407,7 @@ internal static class ExternalFileDrag
         {
             try
             {
-                var formatted = new System.Windows.Forms.DataObject(data);
+                var formatted = data as System.Windows.Forms.IDataObject ?? new System.Windows.Forms.DataObject(data);
                 return string.Join(", ", formatted.GetFormats());
             }
             catch (Exception failure)
