@@ -45,8 +45,6 @@ namespace Microsoft.Xna.Framework
             Draw(time);
         }
 
-        public void Exit() => form.Close();
-
         protected virtual void Initialize()
         {
         }
