@@ -30,7 +30,8 @@ namespace RalriTor.Data
             }
 
             string scopeClauses = string.Join(" OR ", roots.Select(ScopeClause));
-            string escaped = Escape(text);
+            // Bracketing [, % and _ makes them match themselves instead of acting as LIKE wildcards.
+            string escaped = Escape(text).Replace("[", "[[]").Replace("%", "[%]").Replace("_", "[_]");
             // Max(1, cap) keeps TOP at least 1, so a cap of 0 or a negative cap still asks for one
             // row instead of producing invalid SQL.
             string sql =
@@ -81,7 +82,7 @@ namespace RalriTor.Data
         private static string Escape(string value)
         {
             // Doubling single quotes keeps a quote in a name or path from ending the SQL string
-            // literal; % and _ still act as LIKE wildcards.
+            // literal.
             return value.Replace("'", "''");
         }
     }
