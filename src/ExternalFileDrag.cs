@@ -406,8 +406,8 @@ internal static class ExternalFileDrag
         {
             try
             {
-                var formatted = data as System.Windows.Forms.IDataObject ?? new System.Windows.Forms.DataObject(data);
-                return string.Join(", ", formatted.GetFormats());
+                var dataObject = data as System.Windows.Forms.IDataObject ?? new System.Windows.Forms.DataObject(data);
+                return string.Join(", ", dataObject.GetFormats());
             }
             catch (Exception failure)
             {
