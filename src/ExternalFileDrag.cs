@@ -603,9 +603,6 @@ internal static class ExternalFileDrag
         int Drop([MarshalAs(UnmanagedType.Interface)] object data, int keyState, POINTL point, ref int effect);
     }
 
-    private const int DROPEFFECT_NONE = 0;
-    private const int DROPEFFECT_COPY = 1;
-
     [StructLayout(LayoutKind.Sequential)]
     private struct POINT
     {
