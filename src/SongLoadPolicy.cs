@@ -47,5 +47,5 @@ public static class SongLoadPolicy
     /// being built, and not before the load has a stage.
     /// </summary>
     public static bool CanCancel(SongLoadStage stage)
-        => stage != SongLoadStage.Building && stage != default(SongLoadStage);
+        => stage != SongLoadStage.Building && stage != SongLoadStage.None;
 }
