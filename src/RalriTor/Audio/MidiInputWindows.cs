@@ -187,7 +187,7 @@ internal static class MidiInputWindows
                 {
                     // A handle closed after its message was queued is no longer in the map, so
                     // that message is dropped rather than delivered under a stale id.
-                    if (!idsByHandle.TryGetValue(item.Handle, out id)) continue;  // closed while queued
+                    if (!idsByHandle.TryGetValue(item.Handle, out id)) continue;
                 }
                 if (!MidiParser.TryDecodePacked(item.Packed, out var message)) continue;
                 try { MidiInput.Receive(id, message); }
